@@ -37,7 +37,7 @@ public class PluginTests : IDisposable
     // Helpers
     // =====================================================
 
-    // Writes the config file if given, then starts the host with one standard spot occupied.
+    // Writes the config file if given, starts the host and plays the commands.
     private void Start(string config = null, string commands = "equip Gun")
     {
         if (config != null)
